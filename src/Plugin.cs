@@ -81,7 +81,7 @@ public class Plugin : BaseUnityPlugin
     {
         // the gap is measured from where the joiner came in, before the move
         string line = "'" + Name(joiner) + "' placed beside '" + Name(anchor) + "', " + how + ", "
-                      + Anchor.AheadMeters(anchor, joiner).ToString("0") + " m ahead of it, "
+                      + Anchor.AheadMeters(anchor, joiner).ToString("0") + " m ahead of where it joined, "
                       + (forced ? "on a forced spot above" : "on a free spot") + Anchor.LavaNote();
         if (Anchor.SpotsOverLava > 0) line += ", " + Anchor.SpotsOverLava + " spots over lava passed";
         line += Silent(joiner, now);
