@@ -409,7 +409,7 @@ internal static class Anchor
         pos = Vector3.zero;
         // The count of spots rejected for lava covers only this search.
         SpotsOverLava = 0;
-        int mask = (int)HelperFunctions.AllPhysicalExceptCharacter;
+        int mask = HelperFunctions.AllPhysicalExceptCharacter;
         Vector3 c = anchor.Center;
 
         RaycastHit under;
@@ -516,7 +516,7 @@ internal static class Anchor
     // --- fallback when no free spot is found: raise the joiner above the anchor, under any ceiling ---
     internal static Vector3 ForcedSpot(Character anchor)
     {
-        int mask = (int)HelperFunctions.AllPhysicalExceptCharacter;
+        int mask = HelperFunctions.AllPhysicalExceptCharacter;
         Vector3 c = anchor.Center;
         // torsoH here is the head's height above the center, at least 0.3, plus 0.4.
         float torsoH = Mathf.Max(anchor.Head.y - c.y, SPOT_PROBE_RADIUS) + SPOT_HEAD_EXTRA;
