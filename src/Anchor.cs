@@ -451,11 +451,11 @@ internal static class Anchor
                 // The ray starts 0.1 up so it does not hit the floor the spot lies on.
                 if (Physics.Raycast(spot + Vector3.up * 0.1f, Vector3.up, headH, mask, QueryTriggerInteraction.Ignore))
                     continue;                                                                        // roof over the head
-                Vector3 a2 = spot + Vector3.up * SPOT_EDGE;
+                Vector3 bodyBottom = spot + Vector3.up * (SPOT_BODY_FLOOR + SPOT_BODY_RADIUS);
                 // The capsule's lowest point is 0.35 above the ground, so low bumps underfoot do
                 // not block a spot. Its top stays near headH.
-                Vector3 b2 = spot + Vector3.up * Mathf.Max(headH - SPOT_BODY_RADIUS, 0.8f);
-                if (Physics.CheckCapsule(a2, b2, SPOT_BODY_RADIUS, mask, QueryTriggerInteraction.Ignore))
+                Vector3 bodyTop = spot + Vector3.up * Mathf.Max(headH - SPOT_BODY_RADIUS, 0.8f);
+                if (Physics.CheckCapsule(bodyBottom, bodyTop, SPOT_BODY_RADIUS, mask, QueryTriggerInteraction.Ignore))
                     continue;                                                                        // someone's back, someone's stone, or still the anchor
 
                 // The joiner's center goes torsoH + 0.25 above the found ground, roughly matching
